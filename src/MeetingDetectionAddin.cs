@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Timers;
+using UC.AddinHost;
+using UC.AddinHost.Misc;
+using UC.Common;
+using UC.Common.Addin;
+using UC.Common.Analytics;
+using UC.Common.Extensions;
+using UC.Common.Logging;
+using UC.Common.Windows.Native;
+using UC.Addins.Windows.Controls;
+
+namespace UC.Addins.Windows
+{
+  [AddinDescription("MeetingDetectionAddin", Description = "Meeting detection")]
+  public class MeetingDetectionAddin : AddinBase
+  {
+    /// <summary>
+    /// Maps a window class name, case-insensitively, to a check that returns a presence label or
+    /// null. Some classes are additionally gated on the window title or on child windows.
+    /// </summary>
+    private static readonly Dictionary<string, Func<UC.Common.Windows.Native.Window, string>> ActionMap = new Dictionary<string, Func<UC.Common.Windows.Native.Window, string>>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase)
+    {
+      {
+        "QWIDGET",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? (string) null : "Mikogo - \"Meeting\"".FormatWith((object) "Mikogo"))
+      },
+      {
+        "LYNCCONVERSATIONWINDOWCLASS",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "Lync - \"Call\"".FormatWith((object) "Lync"))
+      },
+      {
+        "TV_CONTROLWIN",
+        (Func<UC.Common.Windows.Native.Window, string>) (w =>
+        {
+          // Requires a TVWidget child and then a second TVWidget after it, so a single widget
+          // alone does not count as a meeting.
+          UC.Common.Windows.Native.Window window = w.FindWindowEx((UC.Common.Windows.Native.Window) null, "TVWidget", (string) null);
+          if (window == null)
+            return (string) null;
+          return w.FindWindowEx(window, "TVWidget") == null ? (string) null : "TeamViewer - \"Meeting\"".FormatWith((object) "TeamViewer");
+        })
+      },
+      {
+        "TV_CCLIENTWINDOWCLASS",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => (string) null)
+      },
+      {
+        "TSKMAINFORM",
+        (Func<UC.Common.Windows.Native.Window, string>) (w =>
+        {
+          UC.Common.Windows.Native.Window after = (UC.Common.Windows.Native.Window) null;
+          // Walks every TConversationForm child and reports a meeting only if one of them holds a
+          // TLiveConversationPanel.
+          while ((after = w.FindWindowEx(after, "TConversationForm")) != null)
+          {
+            if (after.FindWindowEx((UC.Common.Windows.Native.Window) null, "TLiveConversationPanel") != null)
+              return "Skype - \"Meeting\"".FormatWith((object) "Skype");
+          }
+          return (string) null;
+        })
+      },
+      {
+        "ZPCONTENTVIEWWNDCLASS",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "Zoom - \"Meeting\"".FormatWith((object) "Zoom"))
+      },
+      {
+        "CPFWMAINFRAME",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "WebEx - \"Meeting\"".FormatWith((object) "WebEx"))
+      },
+      {
+        "G2WTALKERS",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoMeeting - \"Meeting\"".FormatWith((object) "GotoMeeting"))
+      },
+      {
+        "G2WATTENDEEVIEWER",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoMeeting - \"Meeting\"".FormatWith((object) "GotoMeeting"))
+      },
+      {
+        "G2WSSCONTROLS",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoMeeting - \"Meeting\"".FormatWith((object) "GotoMeeting"))
+      },
+      {
+        "G2WHEADPANE",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoWebinar - \"Meeting\"".FormatWith((object) "GotoWebinar"))
+      },
+      {
+        "CHROME_WIDGETWIN_1",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Google+ Hangouts", StringComparison.OrdinalIgnoreCase) ? (string) null : "Google+ Hangouts - \"Meeting\"".FormatWith((object) "Google+ Hangouts"))
+      },
+      {
+        "QT5QWINDOWTOOLSAVEBITS",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("NPDialog", StringComparison.OrdinalIgnoreCase) ? (string) null : "Join.me - \"Meeting\"".FormatWith((object) "Join.me"))
+      },
+      {
+        "QTOOL",
+        (Func<UC.Common.Windows.Native.Window, string>) (w => string.Format("{0} - \"Meeting\"", (object) "Join.me"))
+      }
+    };
+    private readonly IAddinHost _addinHost;
+    private const string AddinDescription = "Meeting detection";
+    private const string MeetingFmt = "{0} - \"Meeting\"";
+    private const string CallFmt = "{0} - \"Call\"";
+    /// <summary>
+    /// Ticks every 2 s, repeatedly. Ticks may overlap if window enumeration runs longer than that.
+    /// </summary>
+    private readonly Timer _timer = new Timer()
+    {
+      Interval = 2000.0,
+      AutoReset = true
+    };
+    private readonly SmartBusyLogic _smartBusyLogic;
+    private string _prevState;
+
+    public MeetingDetectionAddin(IAddinHost addinHost)
+      : base("MeetingDetectionAddin", "Meeting detection")
+    {
+      this._addinHost = addinHost;
+      this._timer.Elapsed += new ElapsedEventHandler(this.OnTimerElapsed);
+      this._smartBusyLogic = new SmartBusyLogic(this._addinHost);
+    }
+
+    public override Task Load(string cfg)
+    {
+      Logger.Trace("cfg: " + cfg);
+      this._prevState = (string) null;
+      Analyst.Current.TrackEvent("Addin.MeetingDetection");
+      if (cfg.IsNullOrEmpty())
+        return Task.CompletedTask;
+      MeetingDetectionAddin.Configuration configuration = cfg.DeserializeFromJson<MeetingDetectionAddin.Configuration>();
+      this._smartBusyLogic.WhenOnMeeting = configuration.WhenAMeetingIsInProgress;
+      this._smartBusyLogic.Destination = configuration.Destination;
+      // Polling starts only when smart-busy is enabled and valid. Otherwise, if smart-busy had set
+      // busy earlier, it is disabled in the background.
+      if (this._smartBusyLogic.IsEnabled && this._smartBusyLogic.IsValid)
+        this._timer.Start();
+      else if (this._smartBusyLogic.WasBusy)
+        Task.Run((Func<Task>) (() => this._smartBusyLogic.Disable()));
+      return Task.CompletedTask;
+    }
+
+    public override IAddinConfigControl CreateConfigControl()
+    {
+      return new MeetingDetectionConfigControl();
+    }
+
+    public override Task Unload()
+    {
+      this._timer.Stop();
+      Logger.Trace();
+      return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// The first visible window whose class produces a label becomes the state, and null means no
+    /// meeting. Presence is changed only when the label differs from the previous tick.
+    /// </summary>
+    private void OnTimerElapsed(object sender, ElapsedEventArgs e)
+    {
+      Stopwatch stopwatch = Stopwatch.StartNew();
+      List<UC.Common.Windows.Native.Window> list1 = UC.Common.Windows.Native.Window.EnumWindows();
+      Logger.Trace(string.Format("Got {0} windows, took: {1} milliseconds", (object) list1.Count, (object) stopwatch.ElapsedMilliseconds));
+      string state = list1.Where<UC.Common.Windows.Native.Window>((Func<UC.Common.Windows.Native.Window, bool>) (w => w.IsVisible())).Select<UC.Common.Windows.Native.Window, string>((Func<UC.Common.Windows.Native.Window, string>) (window => MeetingDetectionAddin.ActionMap.GetValueOrDefault<string, Func<UC.Common.Windows.Native.Window, string>>(window.GetClassName(), (Func<UC.Common.Windows.Native.Window, string>) null)?.Invoke(window))).FirstOrDefault<string>((Func<string, bool>) (f => f != null));
+      if (this._prevState == state)
+        return;
+      Logger.Trace("New state: " + state + " (old state: " + this._prevState + ")");
+      this._prevState = state;
+      Availability availability = this._addinHost.Availability.Availability;
+      // Any non-empty label sets InMeeting, and none sets Available. The previously read
+      // availability is not used for this decision.
+      Availability av = !string.IsNullOrEmpty(this._prevState) ? Availability.InMeeting : Availability.Available;
+      // Availability is changed before SmartBusyLogic.Update, and both run off the timer thread
+      // without awaiting.
+      Task.Run((Func<Task>) (async () =>
+      {
+        await this._addinHost.ChangeAvailability(av);
+        await this._smartBusyLogic.Update(av);
+      }));
+    }
+
+    [Serializable]
+    public class Configuration
+    {
+      public bool WhenAMeetingIsInProgress { get; set; }
+
+      public string Destination { get; set; }
+    }
+  }
+}
