@@ -37,6 +37,23 @@ namespace UC.Addins.Windows.Tests
       }
     }
 
+    [Fact]
+    public async Task OtherKeysPassAndAnEmptyClipboardMakesNoCall()
+    {
+      HotkeyAddin addin = await HotkeyAddinTests.LoadAsync(new ExampleHost());
+      try
+      {
+        Clipboard.Clear();
+        Assert.False(HotkeyAddinTests.Press(Keys.A));
+        Assert.True(HotkeyAddinTests.Press(Keys.F8));
+        Assert.Empty(this.HostLines());
+      }
+      finally
+      {
+        await addin.Unload();
+      }
+    }
+
     /// <summary>
     /// Loads the add-in as the client does, from its settings control: F8 calls, F9 answers, F10
     /// hangs up.
