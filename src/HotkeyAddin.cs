@@ -80,16 +80,21 @@ namespace UC.Addins.Windows
     /// <summary>
     /// Runs the action on the UI context without blocking the hook callback. The handler is
     /// detached while the action runs and attached again afterwards, so keystrokes the action
-    /// itself produces do not re-trigger a hotkey. If the action throws, the reattach line is never
-    /// reached.
+    /// itself produces do not re-trigger a hotkey.
     /// </summary>
     private void DoActionAsync(Action a)
     {
       UiContext.ExecuteUiNonblockingAsync<bool>((Func<Task<bool>>) (() =>
       {
         this._keyboardHook.KeyDown -= new EventHandler<KeyboardHook.KeyDownEventArgs>(this.OnKeyDown);
-        a();
-        this._keyboardHook.KeyDown += new EventHandler<KeyboardHook.KeyDownEventArgs>(this.OnKeyDown);
+        try
+        {
+          a();
+        }
+        finally
+        {
+          this._keyboardHook.KeyDown += new EventHandler<KeyboardHook.KeyDownEventArgs>(this.OnKeyDown);
+        }
         return Task.FromResult<bool>(true);
       }));
     }

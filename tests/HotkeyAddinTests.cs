@@ -54,6 +54,22 @@ namespace UC.Addins.Windows.Tests
       }
     }
 
+    [Fact]
+    public async Task KeysStillWorkAfterAnActionThrows()
+    {
+      HotkeyAddin addin = await HotkeyAddinTests.LoadAsync(new FailingAnswerHost());
+      try
+      {
+        HotkeyAddinTests.Press(Keys.F9);
+        Assert.True(HotkeyAddinTests.Press(Keys.F9));
+        Assert.Equal(new[] { "Answer the ringing call" }, this.HostLines());
+      }
+      finally
+      {
+        await addin.Unload();
+      }
+    }
+
     /// <summary>
     /// Loads the add-in as the client does, from its settings control: F8 calls, F9 answers, F10
     /// hangs up.
@@ -85,6 +101,21 @@ namespace UC.Addins.Windows.Tests
     private string[] HostLines()
     {
       return this._console.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Where((string line) => !line.StartsWith("TRACE") && !line.StartsWith("DEBUG") && !line.StartsWith("ERROR") && !line.StartsWith(" ")).ToArray();
+    }
+
+    private class FailingAnswerHost : ExampleHost, IAddinHost
+    {
+      private bool _failed;
+
+      void IAddinHost.AnswerRingingCall()
+      {
+        if (!this._failed)
+        {
+          this._failed = true;
+          throw new InvalidOperationException("No ringing call");
+        }
+        this.AnswerRingingCall();
+      }
     }
   }
 }
