@@ -25,9 +25,9 @@ namespace UC.Common.Windows.Native
     public static bool GetLastInputInfo(ref LASTINPUTINFO plii)
     {
       if (User32._display == IntPtr.Zero)
-        User32._display = XOpenDisplay(IntPtr.Zero);
+        User32._display = Xlib.XOpenDisplay(IntPtr.Zero);
       XScreenSaverInfo info = new XScreenSaverInfo();
-      if (User32._display == IntPtr.Zero || XScreenSaverQueryInfo(User32._display, XDefaultRootWindow(User32._display), ref info) == 0)
+      if (User32._display == IntPtr.Zero || XScreenSaverQueryInfo(User32._display, Xlib.XDefaultRootWindow(User32._display), ref info) == 0)
         return false;
       plii.dwTime = unchecked((uint) Environment.TickCount - (uint) info.idle);
       return true;
@@ -43,12 +43,6 @@ namespace UC.Common.Windows.Native
       public ulong idle;
       public ulong eventMask;
     }
-
-    [DllImport("libX11.so.6")]
-    private static extern IntPtr XOpenDisplay(IntPtr name);
-
-    [DllImport("libX11.so.6")]
-    private static extern IntPtr XDefaultRootWindow(IntPtr display);
 
     [DllImport("libXss.so.1")]
     private static extern int XScreenSaverQueryInfo(IntPtr display, IntPtr drawable, ref XScreenSaverInfo info);
@@ -73,14 +67,14 @@ namespace UC.Common.Windows.Native
       get
       {
         if (Window._display == IntPtr.Zero)
-          Window._display = XOpenDisplay(IntPtr.Zero);
+          Window._display = Xlib.XOpenDisplay(IntPtr.Zero);
         return Window._display;
       }
     }
 
     public static List<Window> EnumWindows()
     {
-      return Window.Display == IntPtr.Zero ? new List<Window>() : Window.Children(XDefaultRootWindow(Window.Display));
+      return Window.Display == IntPtr.Zero ? new List<Window>() : Window.Children(Xlib.XDefaultRootWindow(Window.Display));
     }
 
     public bool IsVisible()
@@ -98,8 +92,8 @@ namespace UC.Common.Windows.Native
       if (XGetClassHint(Window.Display, this._handle, ref hint) == 0)
         return "";
       string className = Marshal.PtrToStringAnsi(hint.res_class) ?? "";
-      XFree(hint.res_name);
-      XFree(hint.res_class);
+      Xlib.XFree(hint.res_name);
+      Xlib.XFree(hint.res_class);
       return className;
     }
 
@@ -111,7 +105,7 @@ namespace UC.Common.Windows.Native
       if (XFetchName(Window.Display, this._handle, out IntPtr name) == 0 || name == IntPtr.Zero)
         return "";
       string text = Marshal.PtrToStringAnsi(name);
-      XFree(name);
+      Xlib.XFree(name);
       return text;
     }
 
@@ -133,7 +127,7 @@ namespace UC.Common.Windows.Native
         return list;
       for (int i = 0; i < count; i++)
         list.Add(new Window(Marshal.ReadIntPtr(children, i * IntPtr.Size)));
-      XFree(children);
+      Xlib.XFree(children);
       return list;
     }
 
@@ -160,12 +154,6 @@ namespace UC.Common.Windows.Native
     }
 
     [DllImport("libX11.so.6")]
-    private static extern IntPtr XOpenDisplay(IntPtr name);
-
-    [DllImport("libX11.so.6")]
-    private static extern IntPtr XDefaultRootWindow(IntPtr display);
-
-    [DllImport("libX11.so.6")]
     private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
 
     [DllImport("libX11.so.6")]
@@ -176,8 +164,20 @@ namespace UC.Common.Windows.Native
 
     [DllImport("libX11.so.6")]
     private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+  }
+
+  /// <summary>
+  /// The Xlib calls that User32 and Window share.
+  /// </summary>
+  internal static class Xlib
+  {
+    [DllImport("libX11.so.6")]
+    public static extern IntPtr XOpenDisplay(IntPtr name);
 
     [DllImport("libX11.so.6")]
-    private static extern int XFree(IntPtr data);
+    public static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+    [DllImport("libX11.so.6")]
+    public static extern int XFree(IntPtr data);
   }
 }
