@@ -27,7 +27,7 @@ namespace UC.Addins.Windows
     {
       {
         "QWIDGET",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? (string) null : "Mikogo - \"Meeting\"".FormatWith((object) "Mikogo"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? (string) null : "Mikogo - \"Meeting\"".FormatWith((object) "Mikogo"))
       },
       {
         "LYNCCONVERSATIONWINDOWCLASS",
@@ -115,6 +115,7 @@ namespace UC.Addins.Windows
     };
     private readonly SmartBusyLogic _smartBusyLogic;
     private string _prevState;
+    private Availability _availabilityBeforeMeeting = Availability.Available;
 
     public MeetingDetectionAddin(IAddinHost addinHost)
       : base("MeetingDetectionAddin", "Meeting detection")
@@ -170,9 +171,11 @@ namespace UC.Addins.Windows
       Logger.Trace("New state: " + state + " (old state: " + this._prevState + ")");
       this._prevState = state;
       Availability availability = this._addinHost.Availability.Availability;
-      // Any non-empty label sets InMeeting, and none sets Available. The previously read
-      // availability is not used for this decision.
-      Availability av = !string.IsNullOrEmpty(this._prevState) ? Availability.InMeeting : Availability.Available;
+      // Any non-empty label sets InMeeting, and none sets the last availability read that was not
+      // InMeeting (Available at first), so a status the user chose is kept.
+      if (availability != Availability.InMeeting)
+        this._availabilityBeforeMeeting = availability;
+      Availability av = !string.IsNullOrEmpty(this._prevState) ? Availability.InMeeting : this._availabilityBeforeMeeting;
       // Availability is changed before SmartBusyLogic.Update, and both run off the timer thread
       // without awaiting.
       Task.Run((Func<Task>) (async () =>

@@ -15,8 +15,9 @@ namespace UC.Addins.Windows.Tests
     private readonly ExampleHost _host = new ExampleHost();
 
     [Fact]
-    public async Task AMeetingWindowSetsInMeetingUntilItCloses()
+    public async Task AMeetingWindowSetsInMeetingUntilItClosesThenTheUsersStatus()
     {
+      this._host.Availability.Availability = Availability.Busy;
       MeetingDetectionAddin addin = await this.LoadAsync(true);
       IntPtr display = XOpenDisplay(IntPtr.Zero);
       try
@@ -25,7 +26,7 @@ namespace UC.Addins.Windows.Tests
         Assert.True(TestSupport.WaitUntil(() => this._host.Availability.Availability == Availability.InMeeting));
         XDestroyWindow(display, window);
         XFlush(display);
-        Assert.True(TestSupport.WaitUntil(() => this._host.Availability.Availability == Availability.Available));
+        Assert.True(TestSupport.WaitUntil(() => this._host.Availability.Availability == Availability.Busy));
       }
       finally
       {
