@@ -82,14 +82,14 @@ namespace UC.Addins.Windows
     /// detached while the action runs and attached again afterwards, so keystrokes the action
     /// itself produces do not re-trigger a hotkey.
     /// </summary>
-    private void DoActionAsync(Action a)
+    private void DoActionAsync(Action action)
     {
       UiContext.ExecuteUiNonblockingAsync<bool>((Func<Task<bool>>) (() =>
       {
         this._keyboardHook.KeyDown -= new EventHandler<KeyboardHook.KeyDownEventArgs>(this.OnKeyDown);
         try
         {
-          a();
+          action();
         }
         finally
         {
@@ -105,26 +105,26 @@ namespace UC.Addins.Windows
     /// </summary>
     private void OnKeyDown(object sender, KeyboardHook.KeyDownEventArgs e)
     {
-      bool flag1 = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
-      bool flag2 = (Control.ModifierKeys & Keys.Control) == Keys.Control;
+      bool shift = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
+      bool control = (Control.ModifierKeys & Keys.Control) == Keys.Control;
       string keyId = e.Key.ToString();
       // The key is marked handled up front, and this is reset only when no hotkey matches. A
       // matching key is therefore swallowed, and other keys pass through.
       e.Handled = true;
       // The checks run in order, so if two hotkeys share a key combination, the first match wins:
       // make call, then answer, then hang up.
-      if (this._makeCallHotkey.IsPressed(flag2, flag1, keyId))
+      if (this._makeCallHotkey.IsPressed(control, shift, keyId))
       {
         this.DoActionAsync(new Action(this.OnMakeCall));
       }
       else
       {
-        if (this._answerHotkey.IsPressed(flag2, flag1, keyId))
+        if (this._answerHotkey.IsPressed(control, shift, keyId))
         {
           this.DoActionAsync(new Action(this.OnAnswer));
           return;
         }
-        if (this._hangupHotkey.IsPressed(flag2, flag1, keyId))
+        if (this._hangupHotkey.IsPressed(control, shift, keyId))
         {
           this.DoActionAsync(new Action(this.OnHangup));
           return;

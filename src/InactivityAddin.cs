@@ -25,7 +25,7 @@ namespace UC.Addins.Windows
     private readonly object _timerLock = new object();
     private InactivityAddin.InactivityConfiguration _loadedConfiguration;
     private bool _currentState = true;
-    private Availability _activeAvailbility = Availability.Available;
+    private Availability _activeAvailability = Availability.Available;
 
     public InactivityAddin(IAddinHost addinHost)
       : base("InactivityAddin", "Inactivity addin")
@@ -48,9 +48,9 @@ namespace UC.Addins.Windows
           this._currentState = !this._currentState;
           // On going inactive, the availability returned by the host is saved, and that saved
           // value is restored on becoming active.
-          Availability availability = await this._addinHost.ChangeAvailability(this._currentState ? this._activeAvailbility : Availability.Inactive);
+          Availability availability = await this._addinHost.ChangeAvailability(this._currentState ? this._activeAvailability : Availability.Inactive);
           if (!this._currentState)
-            this._activeAvailbility = availability;
+            this._activeAvailability = availability;
         }
       }
       finally

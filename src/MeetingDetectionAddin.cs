@@ -163,9 +163,9 @@ namespace UC.Addins.Windows
     private void OnTimerElapsed(object sender, ElapsedEventArgs e)
     {
       Stopwatch stopwatch = Stopwatch.StartNew();
-      List<UC.Common.Windows.Native.Window> list1 = UC.Common.Windows.Native.Window.EnumWindows();
-      Logger.Trace(string.Format("Got {0} windows, took: {1} milliseconds", (object) list1.Count, (object) stopwatch.ElapsedMilliseconds));
-      string state = list1.Where<UC.Common.Windows.Native.Window>((Func<UC.Common.Windows.Native.Window, bool>) (w => w.IsVisible())).Select<UC.Common.Windows.Native.Window, string>((Func<UC.Common.Windows.Native.Window, string>) (window => MeetingDetectionAddin.ActionMap.GetValueOrDefault<string, Func<UC.Common.Windows.Native.Window, string>>(window.GetClassName(), (Func<UC.Common.Windows.Native.Window, string>) null)?.Invoke(window))).FirstOrDefault<string>((Func<string, bool>) (f => f != null));
+      List<UC.Common.Windows.Native.Window> windows = UC.Common.Windows.Native.Window.EnumWindows();
+      Logger.Trace(string.Format("Got {0} windows, took: {1} milliseconds", (object) windows.Count, (object) stopwatch.ElapsedMilliseconds));
+      string state = windows.Where<UC.Common.Windows.Native.Window>((Func<UC.Common.Windows.Native.Window, bool>) (w => w.IsVisible())).Select<UC.Common.Windows.Native.Window, string>((Func<UC.Common.Windows.Native.Window, string>) (window => MeetingDetectionAddin.ActionMap.GetValueOrDefault<string, Func<UC.Common.Windows.Native.Window, string>>(window.GetClassName(), (Func<UC.Common.Windows.Native.Window, string>) null)?.Invoke(window))).FirstOrDefault<string>((Func<string, bool>) (f => f != null));
       if (this._prevState == state)
         return;
       Logger.Trace("New state: " + state + " (old state: " + this._prevState + ")");
