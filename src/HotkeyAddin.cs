@@ -29,7 +29,7 @@ namespace UC.Addins.Windows
     private Hotkey _hangupHotkey;
 
     public HotkeyAddin(IAddinHost addinHost)
-      : base("HotkeyAddin", "Hot keys")
+      : base("HotkeyAddin", AddinDescription)
     {
       this._addinHost = addinHost;
     }

@@ -28,7 +28,7 @@ namespace UC.Addins.Windows
     private Availability _activeAvailability = Availability.Available;
 
     public InactivityAddin(IAddinHost addinHost)
-      : base("InactivityAddin", "Inactivity addin")
+      : base(AddinId, AddinDescription)
     {
       this._addinHost = addinHost;
     }

@@ -27,11 +27,11 @@ namespace UC.Addins.Windows
     {
       {
         "QWIDGET",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? (string) null : "Mikogo - \"Meeting\"".FormatWith((object) "Mikogo"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? (string) null : MeetingFmt.FormatWith("Mikogo"))
       },
       {
         "LYNCCONVERSATIONWINDOWCLASS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "Lync - \"Call\"".FormatWith((object) "Lync"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => CallFmt.FormatWith("Lync"))
       },
       {
         "TV_CONTROLWIN",
@@ -42,7 +42,7 @@ namespace UC.Addins.Windows
           UC.Common.Windows.Native.Window window = w.FindWindowEx((UC.Common.Windows.Native.Window) null, "TVWidget", (string) null);
           if (window == null)
             return (string) null;
-          return w.FindWindowEx(window, "TVWidget") == null ? (string) null : "TeamViewer - \"Meeting\"".FormatWith((object) "TeamViewer");
+          return w.FindWindowEx(window, "TVWidget") == null ? (string) null : MeetingFmt.FormatWith("TeamViewer");
         })
       },
       {
@@ -59,46 +59,46 @@ namespace UC.Addins.Windows
           while ((after = w.FindWindowEx(after, "TConversationForm")) != null)
           {
             if (after.FindWindowEx((UC.Common.Windows.Native.Window) null, "TLiveConversationPanel") != null)
-              return "Skype - \"Meeting\"".FormatWith((object) "Skype");
+              return MeetingFmt.FormatWith("Skype");
           }
           return (string) null;
         })
       },
       {
         "ZPCONTENTVIEWWNDCLASS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "Zoom - \"Meeting\"".FormatWith((object) "Zoom"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("Zoom"))
       },
       {
         "CPFWMAINFRAME",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "WebEx - \"Meeting\"".FormatWith((object) "WebEx"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("WebEx"))
       },
       {
         "G2WTALKERS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoMeeting - \"Meeting\"".FormatWith((object) "GotoMeeting"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoMeeting"))
       },
       {
         "G2WATTENDEEVIEWER",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoMeeting - \"Meeting\"".FormatWith((object) "GotoMeeting"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoMeeting"))
       },
       {
         "G2WSSCONTROLS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoMeeting - \"Meeting\"".FormatWith((object) "GotoMeeting"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoMeeting"))
       },
       {
         "G2WHEADPANE",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => "GotoWebinar - \"Meeting\"".FormatWith((object) "GotoWebinar"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoWebinar"))
       },
       {
         "CHROME_WIDGETWIN_1",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Google+ Hangouts", StringComparison.OrdinalIgnoreCase) ? (string) null : "Google+ Hangouts - \"Meeting\"".FormatWith((object) "Google+ Hangouts"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Google+ Hangouts", StringComparison.OrdinalIgnoreCase) ? (string) null : MeetingFmt.FormatWith("Google+ Hangouts"))
       },
       {
         "QT5QWINDOWTOOLSAVEBITS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("NPDialog", StringComparison.OrdinalIgnoreCase) ? (string) null : "Join.me - \"Meeting\"".FormatWith((object) "Join.me"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("NPDialog", StringComparison.OrdinalIgnoreCase) ? (string) null : MeetingFmt.FormatWith("Join.me"))
       },
       {
         "QTOOL",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => string.Format("{0} - \"Meeting\"", (object) "Join.me"))
+        (Func<UC.Common.Windows.Native.Window, string>) (w => string.Format(MeetingFmt, "Join.me"))
       }
     };
     private readonly IAddinHost _addinHost;
@@ -118,7 +118,7 @@ namespace UC.Addins.Windows
     private Availability _availabilityBeforeMeeting = Availability.Available;
 
     public MeetingDetectionAddin(IAddinHost addinHost)
-      : base("MeetingDetectionAddin", "Meeting detection")
+      : base("MeetingDetectionAddin", AddinDescription)
     {
       this._addinHost = addinHost;
       this._timer.Elapsed += new ElapsedEventHandler(this.OnTimerElapsed);
