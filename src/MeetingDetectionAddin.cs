@@ -23,82 +23,82 @@ namespace UC.Addins.Windows
     /// Maps a window class name, case-insensitively, to a check that returns a presence label or
     /// null. Some classes are additionally gated on the window title or on child windows.
     /// </summary>
-    private static readonly Dictionary<string, Func<UC.Common.Windows.Native.Window, string>> ActionMap = new Dictionary<string, Func<UC.Common.Windows.Native.Window, string>>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase)
+    private static readonly Dictionary<string, Func<Window, string>> ActionMap = new Dictionary<string, Func<Window, string>>(StringComparer.OrdinalIgnoreCase)
     {
       {
         "QWIDGET",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? (string) null : MeetingFmt.FormatWith("Mikogo"))
+        (w => !w.GetText().ToSafeString().Equals("Mikogo", StringComparison.OrdinalIgnoreCase) ? null : MeetingFmt.FormatWith("Mikogo"))
       },
       {
         "LYNCCONVERSATIONWINDOWCLASS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => CallFmt.FormatWith("Lync"))
+        (w => CallFmt.FormatWith("Lync"))
       },
       {
         "TV_CONTROLWIN",
-        (Func<UC.Common.Windows.Native.Window, string>) (w =>
+        (w =>
         {
           // Requires a TVWidget child and then a second TVWidget after it, so a single widget
           // alone does not count as a meeting.
-          UC.Common.Windows.Native.Window window = w.FindWindowEx((UC.Common.Windows.Native.Window) null, "TVWidget", (string) null);
+          Window window = w.FindWindowEx(null, "TVWidget");
           if (window == null)
-            return (string) null;
-          return w.FindWindowEx(window, "TVWidget") == null ? (string) null : MeetingFmt.FormatWith("TeamViewer");
+            return null;
+          return w.FindWindowEx(window, "TVWidget") == null ? null : MeetingFmt.FormatWith("TeamViewer");
         })
       },
       {
         "TV_CCLIENTWINDOWCLASS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => (string) null)
+        (w => null)
       },
       {
         "TSKMAINFORM",
-        (Func<UC.Common.Windows.Native.Window, string>) (w =>
+        (w =>
         {
-          UC.Common.Windows.Native.Window after = (UC.Common.Windows.Native.Window) null;
+          Window after = null;
           // Walks every TConversationForm child and reports a meeting only if one of them holds a
           // TLiveConversationPanel.
           while ((after = w.FindWindowEx(after, "TConversationForm")) != null)
           {
-            if (after.FindWindowEx((UC.Common.Windows.Native.Window) null, "TLiveConversationPanel") != null)
+            if (after.FindWindowEx(null, "TLiveConversationPanel") != null)
               return MeetingFmt.FormatWith("Skype");
           }
-          return (string) null;
+          return null;
         })
       },
       {
         "ZPCONTENTVIEWWNDCLASS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("Zoom"))
+        (w => MeetingFmt.FormatWith("Zoom"))
       },
       {
         "CPFWMAINFRAME",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("WebEx"))
+        (w => MeetingFmt.FormatWith("WebEx"))
       },
       {
         "G2WTALKERS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoMeeting"))
+        (w => MeetingFmt.FormatWith("GotoMeeting"))
       },
       {
         "G2WATTENDEEVIEWER",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoMeeting"))
+        (w => MeetingFmt.FormatWith("GotoMeeting"))
       },
       {
         "G2WSSCONTROLS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoMeeting"))
+        (w => MeetingFmt.FormatWith("GotoMeeting"))
       },
       {
         "G2WHEADPANE",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => MeetingFmt.FormatWith("GotoWebinar"))
+        (w => MeetingFmt.FormatWith("GotoWebinar"))
       },
       {
         "CHROME_WIDGETWIN_1",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("Google+ Hangouts", StringComparison.OrdinalIgnoreCase) ? (string) null : MeetingFmt.FormatWith("Google+ Hangouts"))
+        (w => !w.GetText().ToSafeString().Equals("Google+ Hangouts", StringComparison.OrdinalIgnoreCase) ? null : MeetingFmt.FormatWith("Google+ Hangouts"))
       },
       {
         "QT5QWINDOWTOOLSAVEBITS",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => !w.GetText().ToSafeString().Equals("NPDialog", StringComparison.OrdinalIgnoreCase) ? (string) null : MeetingFmt.FormatWith("Join.me"))
+        (w => !w.GetText().ToSafeString().Equals("NPDialog", StringComparison.OrdinalIgnoreCase) ? null : MeetingFmt.FormatWith("Join.me"))
       },
       {
         "QTOOL",
-        (Func<UC.Common.Windows.Native.Window, string>) (w => string.Format(MeetingFmt, "Join.me"))
+        (w => string.Format(MeetingFmt, "Join.me"))
       }
     };
     private readonly IAddinHost _addinHost;
@@ -140,7 +140,7 @@ namespace UC.Addins.Windows
       if (this._smartBusyLogic.IsEnabled && this._smartBusyLogic.IsValid)
         this._timer.Start();
       else if (this._smartBusyLogic.WasBusy)
-        Task.Run((Func<Task>) (() => this._smartBusyLogic.Disable()));
+        Task.Run(() => this._smartBusyLogic.Disable());
       return Task.CompletedTask;
     }
 
@@ -163,9 +163,9 @@ namespace UC.Addins.Windows
     private void OnTimerElapsed(object sender, ElapsedEventArgs e)
     {
       Stopwatch stopwatch = Stopwatch.StartNew();
-      List<UC.Common.Windows.Native.Window> windows = UC.Common.Windows.Native.Window.EnumWindows();
-      Logger.Trace(string.Format("Got {0} windows, took: {1} milliseconds", (object) windows.Count, (object) stopwatch.ElapsedMilliseconds));
-      string state = windows.Where<UC.Common.Windows.Native.Window>((Func<UC.Common.Windows.Native.Window, bool>) (w => w.IsVisible())).Select<UC.Common.Windows.Native.Window, string>((Func<UC.Common.Windows.Native.Window, string>) (window => MeetingDetectionAddin.ActionMap.GetValueOrDefault<string, Func<UC.Common.Windows.Native.Window, string>>(window.GetClassName(), (Func<UC.Common.Windows.Native.Window, string>) null)?.Invoke(window))).FirstOrDefault<string>((Func<string, bool>) (f => f != null));
+      List<Window> windows = Window.EnumWindows();
+      Logger.Trace(string.Format("Got {0} windows, took: {1} milliseconds", windows.Count, stopwatch.ElapsedMilliseconds));
+      string state = windows.Where(w => w.IsVisible()).Select(window => ActionMap.GetValueOrDefault(window.GetClassName(), null)?.Invoke(window)).FirstOrDefault(f => f != null);
       if (this._prevState == state)
         return;
       Logger.Trace("New state: " + state + " (old state: " + this._prevState + ")");
@@ -178,11 +178,11 @@ namespace UC.Addins.Windows
       Availability av = !string.IsNullOrEmpty(this._prevState) ? Availability.InMeeting : this._availabilityBeforeMeeting;
       // Availability is changed before SmartBusyLogic.Update, and both run off the timer thread
       // without awaiting.
-      Task.Run((Func<Task>) (async () =>
+      Task.Run(async () =>
       {
         await this._addinHost.ChangeAvailability(av);
         await this._smartBusyLogic.Update(av);
-      }));
+      });
     }
 
     [Serializable]
