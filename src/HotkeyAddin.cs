@@ -48,27 +48,27 @@ namespace UC.Addins.Windows
       this._answerHotkey = Hotkey.Find(configuration.AnswerHotkey);
       this._hangupHotkey = Hotkey.Find(configuration.HangupHotkey);
       // Reports only whether each hotkey has a key assigned, never which key it is.
-      Analyst.Current.TrackEvent("Addin.Hotkeys", (IDictionary<string, string>) DictionaryUtils.CreateStringDictionary().AddInline<string, string>("MakeCall", (!this._makeCallHotkey.KeyId.IsNullOrEmpty()).ToString()).AddInline<string, string>("Answer", (!this._answerHotkey.KeyId.IsNullOrEmpty()).ToString()).AddInline<string, string>("Hangup", (!this._hangupHotkey.KeyId.IsNullOrEmpty()).ToString()));
+      Analyst.Current.TrackEvent("Addin.Hotkeys", DictionaryUtils.CreateStringDictionary().AddInline("MakeCall", (!this._makeCallHotkey.KeyId.IsNullOrEmpty()).ToString()).AddInline("Answer", (!this._answerHotkey.KeyId.IsNullOrEmpty()).ToString()).AddInline("Hangup", (!this._hangupHotkey.KeyId.IsNullOrEmpty()).ToString()));
       // The hook is created and subscribed through UiContext, so setup and teardown run on the UI
       // context.
-      UiContext.Execute((Action) (() =>
+      UiContext.Execute(() =>
       {
         this._keyboardHook = new KeyboardHook();
         this._keyboardHook.KeyDown += this.OnKeyDown;
-      }));
+      });
       return Task.CompletedTask;
     }
 
     public override Task Unload()
     {
-      UiContext.Execute((Action) (() =>
+      UiContext.Execute(() =>
       {
         // The hook is null when Load returned early on an empty configuration.
         if (this._keyboardHook == null)
           return;
         this._keyboardHook.KeyDown -= this.OnKeyDown;
         this._keyboardHook.Dispose();
-      }));
+      });
       return Task.CompletedTask;
     }
 
@@ -84,7 +84,7 @@ namespace UC.Addins.Windows
     /// </summary>
     private void DoActionAsync(Action action)
     {
-      UiContext.ExecuteUiNonblockingAsync<bool>((Func<Task<bool>>) (() =>
+      UiContext.ExecuteUiNonblockingAsync(() =>
       {
         this._keyboardHook.KeyDown -= new EventHandler<KeyboardHook.KeyDownEventArgs>(this.OnKeyDown);
         try
@@ -96,7 +96,7 @@ namespace UC.Addins.Windows
           this._keyboardHook.KeyDown += new EventHandler<KeyboardHook.KeyDownEventArgs>(this.OnKeyDown);
         }
         return Task.FromResult<bool>(true);
-      }));
+      });
     }
 
     /// <summary>

@@ -43,7 +43,7 @@ namespace UC.Addins.Windows
       try
       {
         TimeSpan? inactiveTime = InactivityAddin.GetInactiveTime();
-        if (inactiveTime.HasValue && (inactiveTime ?? new TimeSpan()).TotalSeconds < (double) this._loadedConfiguration.TimeoutSeconds != this._currentState)
+        if (inactiveTime.HasValue && inactiveTime.Value.TotalSeconds < this._loadedConfiguration.TimeoutSeconds != this._currentState)
         {
           this._currentState = !this._currentState;
           // On going inactive, the availability returned by the host is saved, and that saved

@@ -128,7 +128,7 @@ namespace UC.Addins.Windows
     public override Task Load(string cfg)
     {
       Logger.Trace("cfg: " + cfg);
-      this._prevState = (string) null;
+      this._prevState = null;
       Analyst.Current.TrackEvent("Addin.MeetingDetection");
       if (cfg.IsNullOrEmpty())
         return Task.CompletedTask;
