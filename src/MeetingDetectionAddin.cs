@@ -98,7 +98,7 @@ namespace UC.Addins.Windows
       },
       {
         "QTOOL",
-        (w => string.Format(MeetingFmt, "Join.me"))
+        (w => MeetingFmt.FormatWith("Join.me"))
       }
     };
     private readonly IAddinHost _addinHost;
